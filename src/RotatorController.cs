@@ -1,0 +1,56 @@
+using UnityEngine;
+using System.IO.Ports;
+using System.Threading;
+
+public class RotatorController : MonoBehaviour
+{
+    public string portName = "COM3";
+    public int baudRate = 9600;
+    public Parity parity;
+    public int dataBits = 8;
+    public StopBits stopBits = StopBits.One;
+    public SatelliteManager satelliteManager;
+
+    private double azimuth;
+    private double elevation;
+    private SerialPort serialPort;
+
+    void Start()
+    {
+        // The port opens on the main thread; if the port is missing or busy this throws and the
+        // sender thread never starts.
+        serialPort = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
+        serialPort.Open();
+
+        ThreadStart ts = new ThreadStart(SendSerialCommands);
+        Thread thread = new Thread(ts);
+        thread.Start();
+    }
+
+    void Update()
+    {
+        // Copied on the main thread each frame; the sender thread reads these fields without
+        // locking.
+        azimuth = satelliteManager.Azimuth;
+        elevation = satelliteManager.Elevation;
+    }
+
+    void SendSerialCommands()
+    {
+        while (true)
+        {
+            // Produces text such as "123.4;045.0" ended by a carriage return, at most once per
+            // second.
+            string command = string.Format("{0:000.0};{1:000.0}\r", azimuth, elevation);
+            serialPort.Write(command);
+            Thread.Sleep(1000);
+        }
+    }
+
+    void OnDestroy()
+    {
+        // The sender loop never exits on its own, so once the port is closed its next Write throws
+        // on that thread.
+        serialPort.Close();
+    }
+}
