@@ -84,10 +84,9 @@ public class SatelliteSpawner : MonoBehaviour
 
         // calculate position
         double r = a * (1 - eccentricity * Math.Cos(E));
-        // nu is in radians but goes through the degree conversion along with argOfPerigee.
-        double x_p = r * (Math.Cos(raan * Math.PI / 180.0) * Math.Cos((argOfPerigee + nu) * Math.PI / 180.0) - Math.Sin(raan * Math.PI / 180.0) * Math.Sin((argOfPerigee + nu) * Math.PI / 180.0) * Math.Cos(inclination * Math.PI / 180.0));
-        double y_p = r * (Math.Sin(raan * Math.PI / 180.0) * Math.Cos((argOfPerigee + nu) * Math.PI / 180.0) + Math.Cos(raan * Math.PI / 180.0) * Math.Sin((argOfPerigee + nu) * Math.PI / 180.0) * Math.Cos(inclination * Math.PI / 180.0));
-        double z_p = r * Math.Sin((argOfPerigee + nu) * Math.PI / 180.0) * Math.Sin(inclination * Math.PI / 180.0);
+        double x_p = r * (Math.Cos(raan * Math.PI / 180.0) * Math.Cos(argOfPerigee * Math.PI / 180.0 + nu) - Math.Sin(raan * Math.PI / 180.0) * Math.Sin(argOfPerigee * Math.PI / 180.0 + nu) * Math.Cos(inclination * Math.PI / 180.0));
+        double y_p = r * (Math.Sin(raan * Math.PI / 180.0) * Math.Cos(argOfPerigee * Math.PI / 180.0 + nu) + Math.Cos(raan * Math.PI / 180.0) * Math.Sin(argOfPerigee * Math.PI / 180.0 + nu) * Math.Cos(inclination * Math.PI / 180.0));
+        double z_p = r * Math.Sin(argOfPerigee * Math.PI / 180.0 + nu) * Math.Sin(inclination * Math.PI / 180.0);
 
         // scale the position to fit within the scene
         return new Vector3((float)(y_p / a_earth * scaleFactor), (float)(z_p / a_earth * scaleFactor), (float)(x_p / a_earth * scaleFactor));
