@@ -143,10 +143,8 @@ public class DipoleAntenna : MonoBehaviour
                 }
                 else
                 {
-                    // Rows i and i+1 share a quad block at offset i-1. It starts right after the
-                    // fan and overlaps the fan's unused tail, and the fan's upper half is then
-                    // overwritten by row 1.
-                    int t = 6 * (numPhiSteps * (i - 1) + j);
+                    // Rows i and i+1 share the quad block at offset i, after the fan's block 0.
+                    int t = 6 * (numPhiSteps * i + j);
                     triangles[t] = p0;
                     triangles[t + 1] = p0 + numPhiSteps;
                     triangles[t + 2] = p1;
