@@ -191,9 +191,7 @@ public class SatelliteManager : MonoBehaviour
             satelliteIndex--;
             clickAudio.Play();
         }
-        // Can reach tleList.Count, one past the last satellite; then nothing gets highlighted or
-        // tracked.
-        if (leftButtonDown && satelliteIndex < tleList.Count)
+        if (leftButtonDown && satelliteIndex < tleList.Count - 1)
         {
             satelliteIndex++;
             clickAudio.Play();
