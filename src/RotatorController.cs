@@ -37,7 +37,7 @@ public class RotatorController : MonoBehaviour
 
     void SendSerialCommands()
     {
-        while (true)
+        while (serialPort.IsOpen)
         {
             // Produces text such as "123.4;045.0" ended by a carriage return, at most once per
             // second.
@@ -49,8 +49,7 @@ public class RotatorController : MonoBehaviour
 
     void OnDestroy()
     {
-        // The sender loop never exits on its own, so once the port is closed its next Write throws
-        // on that thread.
+        // The sender loop ends once the port is closed.
         serialPort.Close();
     }
 }
