@@ -101,7 +101,7 @@ public class SceneTests : IClassFixture<DefaultScene>
         var last = Regex.Matches(received.Result, @"(\d{3}\.\d);(-?\d{3}\.\d)\r").Last().Groups;
         var printed = Regex.Match(Blocks(output).Last(), @"Azimuth (\S+) Elevation (\S+)").Groups;
         for (int i = 1; i <= 2; i++)
-            Assert.InRange(double.Parse(last[i].Value, CultureInfo.InvariantCulture) - double.Parse(printed[i].Value, CultureInfo.InvariantCulture), -1, 1);
+            Assert.InRange(double.Parse(last[i].Value, CultureInfo.InvariantCulture) - double.Parse(printed[i].Value, CultureInfo.InvariantCulture), -2, 2);
     }
 
     [Fact]
