@@ -495,13 +495,13 @@ namespace UnityEngine
         }
 
         internal static IEnumerable<SphereCollider> Colliders() =>
-            GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<SphereCollider>()).Where(c => c.enabled);
+            GameObject.all.SelectMany(g => g.components.OfType<SphereCollider>()).Where(Runs);
 
-        static List<MonoBehaviour> Live() => GameObject.all.Where(g => g.activeInHierarchy)
-            .SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.enabled)
+        static List<MonoBehaviour> Live() => GameObject.all.SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(Runs)
             .OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ToList();
 
-        static bool Runs(MonoBehaviour behaviour) => behaviour.enabled && behaviour.gameObject.activeInHierarchy;
+        // Only enabled parts of objects active in the hierarchy take part in a frame.
+        static bool Runs(Behaviour behaviour) => behaviour.enabled && behaviour.gameObject.activeInHierarchy;
 
         static void Frame()
         {
