@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.IO;
+using System.Globalization;
 public class SatelliteSpawner : MonoBehaviour
 {
     public GameObject spherePrefab;
@@ -33,12 +34,12 @@ public class SatelliteSpawner : MonoBehaviour
             // The substrings follow the fixed TLE line-2 columns: inclination, RAAN, eccentricity
             // with an implied leading decimal point, argument of perigee, mean anomaly and mean
             // motion in revolutions per day.
-            double inclination = double.Parse(lines[i + 2].Substring(8, 8));
-            double raan = double.Parse(lines[i + 2].Substring(17, 8));
-            double eccentricity = double.Parse("0." + lines[i + 2].Substring(26, 7));
-            double argOfPerigee = double.Parse(lines[i + 2].Substring(34, 8));
-            double meanAnomaly = double.Parse(lines[i + 2].Substring(43, 8));
-            double meanMotion = double.Parse(lines[i + 2].Substring(52, 11));
+            double inclination = double.Parse(lines[i + 2].Substring(8, 8), CultureInfo.InvariantCulture);
+            double raan = double.Parse(lines[i + 2].Substring(17, 8), CultureInfo.InvariantCulture);
+            double eccentricity = double.Parse("0." + lines[i + 2].Substring(26, 7), CultureInfo.InvariantCulture);
+            double argOfPerigee = double.Parse(lines[i + 2].Substring(34, 8), CultureInfo.InvariantCulture);
+            double meanAnomaly = double.Parse(lines[i + 2].Substring(43, 8), CultureInfo.InvariantCulture);
+            double meanMotion = double.Parse(lines[i + 2].Substring(52, 11), CultureInfo.InvariantCulture);
 
             // log the parsed data for debugging
             Debug.Log("Parsed TLE data for satellite " + satelliteName + ": inclination=" + inclination + ", raan=" + raan + ", eccentricity=" + eccentricity + ", argOfPerigee=" + argOfPerigee + ", meanAnomaly=" + meanAnomaly + ", meanMotion=" + meanMotion);

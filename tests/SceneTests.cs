@@ -39,6 +39,8 @@ public class SceneTests : IClassFixture<DefaultScene>
     {
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = workingDirectory ?? Root(), RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Example.dll"));
+        // A locale that writes 1,5 for 1.5: TLE files and the rotator's commands keep the point in any locale.
+        start.Environment["LC_ALL"] = "de_DE.UTF-8";
         args.ToList().ForEach(start.ArgumentList.Add);
         using var process = Process.Start(start);
         var errors = process.StandardError.ReadToEndAsync();
