@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO.Ports;
+using System.Globalization;
 using System.Threading;
 
 public class RotatorController : MonoBehaviour
@@ -41,7 +42,7 @@ public class RotatorController : MonoBehaviour
         {
             // Produces text such as "123.4;045.0" ended by a carriage return, at most once per
             // second.
-            string command = string.Format("{0:000.0};{1:000.0}\r", azimuth, elevation);
+            string command = string.Format(CultureInfo.InvariantCulture, "{0:000.0};{1:000.0}\r", azimuth, elevation);
             serialPort.Write(command);
             Thread.Sleep(1000);
         }
