@@ -15,6 +15,8 @@ public class RotatorController : MonoBehaviour
     private double azimuth;
     private double elevation;
     private SerialPort serialPort;
+    private Thread thread;
+    private readonly ManualResetEvent stopSending = new ManualResetEvent(false);
 
     void Start()
     {
@@ -24,7 +26,7 @@ public class RotatorController : MonoBehaviour
         serialPort.Open();
 
         ThreadStart ts = new ThreadStart(SendSerialCommands);
-        Thread thread = new Thread(ts);
+        thread = new Thread(ts);
         thread.Start();
     }
 
@@ -38,19 +40,21 @@ public class RotatorController : MonoBehaviour
 
     void SendSerialCommands()
     {
-        while (serialPort.IsOpen)
+        while (!stopSending.WaitOne(0))
         {
             // Produces text such as "123.4;045.0" ended by a carriage return, at most once per
             // second.
             string command = string.Format(CultureInfo.InvariantCulture, "{0:000.0};{1:000.0}\r", azimuth, elevation);
             serialPort.Write(command);
-            Thread.Sleep(1000);
+            stopSending.WaitOne(1000);
         }
     }
 
     void OnDestroy()
     {
-        // The sender loop ends once the port is closed.
+        // The sender loop ends before the port closes, so no write follows the close.
+        stopSending.Set();
+        thread?.Join();
         serialPort.Close();
     }
 }
