@@ -83,13 +83,18 @@ public class SatelliteManager : MonoBehaviour
         StartCoroutine(UpdateSatellitePositions());
     }
     /// <summary>
-    /// Replaces tleList outright. Satellites already spawned keep their child slots, and
-    /// InstantiateSats continues from TLEcounter onto the new list.
+    /// Replaces tleList outright. Satellites already spawned from the old list are destroyed, and
+    /// InstantiateSats spawns the new list from its start.
     /// </summary>
     private void PopulateTLEList()
     {
         if (File.Exists(filePath))
         {
+            for (int i = 1; i <= TLEcounter; i++)
+            {
+                Destroy(earth.transform.GetChild(i).gameObject);
+            }
+            TLEcounter = 0;
             tleList = ParserTLE.ParseFile(filePath);
         }
         else

@@ -80,12 +80,17 @@ public class SceneTests : IClassFixture<DefaultScene>
     [Fact]
     public void WandButtonsMoveTheSelectionChangeTheTimeAndLoadMoreSatellites()
     {
-        var blocks = Blocks(Run(null, "Two", "Two", "Two", "Two", "Two", "One", "A", "A", "Y", "T5").output);
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(dir, "TLE"));
+        File.Copy(Path.Combine(Root(), "TLE/amateur.txt"), Path.Combine(dir, "TLE/amateur.txt"));
+        // The larger list in reverse order, so it does not start with the satellites already spawned.
+        File.WriteAllLines(Path.Combine(dir, "TLE/active.txt"), File.ReadAllLines(Path.Combine(Root(), "TLE/active.txt")).Chunk(3).Reverse().SelectMany(g => g));
+        var blocks = Blocks(Run(dir, "Two", "Two", "Two", "Two", "Two", "One", "A", "A", "Y", "T5").output);
         // The fifth Two is at the last satellite and changes nothing.
         Assert.Equal(new[] { "AO-27", "FO-29", "SO-50", "VO-52", "VO-52", "SO-50" }, blocks.Take(6).Select(Selected));
         Assert.True(Shown(blocks[6]) - Shown(blocks[5]) > TimeSpan.FromSeconds(30));
         Assert.InRange((Shown(blocks[8]) - Shown(blocks[5])).TotalSeconds, 0, 30);
-        Assert.EndsWith("VO-52, TERRA, GOES 16", Line(blocks.Last(), "Earth children"));
+        Assert.Equal("Earth children: Earth Surface, GOES 16, TERRA, VO-52, SO-50, FO-29, AO-27, ISS (ZARYA)", Line(blocks.Last(), "Earth children"));
         Assert.Equal(8, Regex.Matches(Line(blocks.Last(), "Audio Click"), "click@").Count);
     }
 
