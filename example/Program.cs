@@ -180,7 +180,7 @@ static class Program
             Console.WriteLine($"Sphere {sphere.name}: {sphere.position}");
         var mesh = antenna.GetComponent<MeshFilter>().mesh;
         Console.WriteLine($"Antenna mesh: {mesh.vertices.Length} vertices, {mesh.triangles.Length / 3} triangles, indices {mesh.triangles.Min()} to {mesh.triangles.Max()}, "
-            + $"{mesh.triangles.Distinct().Count()} vertices in a triangle");
+            + $"{mesh.triangles.Distinct().Count()} vertices in a triangle, {mesh.triangles.Chunk(3).Count(t => t.Distinct().Count() < 3)} with a repeated vertex");
         Console.WriteLine($"Eased: {eased.transform.position} toward {eased.targetPosition}");
     }
 }

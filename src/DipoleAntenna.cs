@@ -127,7 +127,8 @@ public class DipoleAntenna : MonoBehaviour
         }
 
         // Define the triangles between the vertices
-        triangles = new int[6 * numPhiSteps * (numThetaSteps - 1)];
+        // The fan from vertex 0 to row 0 comes first, then the quads between rows i and i+1.
+        triangles = new int[3 * numPhiSteps + 6 * numPhiSteps * (numThetaSteps - 1)];
         for (int i = 0; i < numThetaSteps - 1; i++)
         {
             for (int j = 0; j < numPhiSteps; j++)
@@ -137,21 +138,18 @@ public class DipoleAntenna : MonoBehaviour
                 int p1 = i * numPhiSteps + (j + 1) % numPhiSteps + 1;
                 if (i == 0)
                 {
-                    triangles[6 * j] = 0;
-                    triangles[6 * j + 1] = p0;
-                    triangles[6 * j + 2] = p1;
+                    triangles[3 * j] = 0;
+                    triangles[3 * j + 1] = p0;
+                    triangles[3 * j + 2] = p1;
                 }
-                else
-                {
-                    // Rows i and i+1 share the quad block at offset i, after the fan's block 0.
-                    int t = 6 * (numPhiSteps * i + j);
-                    triangles[t] = p0;
-                    triangles[t + 1] = p0 + numPhiSteps;
-                    triangles[t + 2] = p1;
-                    triangles[t + 3] = p1;
-                    triangles[t + 4] = p0 + numPhiSteps;
-                    triangles[t + 5] = p1 + numPhiSteps;
-                }
+                // Rows i and i+1 share the quad block at offset i, after the fan.
+                int t = 3 * numPhiSteps + 6 * (numPhiSteps * i + j);
+                triangles[t] = p0;
+                triangles[t + 1] = p0 + numPhiSteps;
+                triangles[t + 2] = p1;
+                triangles[t + 3] = p1;
+                triangles[t + 4] = p0 + numPhiSteps;
+                triangles[t + 5] = p1 + numPhiSteps;
             }
         }
 

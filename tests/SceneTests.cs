@@ -142,7 +142,7 @@ public class SceneTests : IClassFixture<DefaultScene>
     [Fact]
     public void AntennaMeshUsesEveryVertexAndNoIndexBeyondThem()
     {
-        Assert.Equal("Antenna mesh: 5001 vertices, 9800 triangles, indices 0 to 5000, 5001 vertices in a triangle", Line(scene.End, "Antenna mesh"));
+        Assert.Equal("Antenna mesh: 5001 vertices, 9900 triangles, indices 0 to 5000, 5001 vertices in a triangle, 0 with a repeated vertex", Line(scene.End, "Antenna mesh"));
     }
 
     [Fact]
