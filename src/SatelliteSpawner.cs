@@ -12,9 +12,9 @@ public class SatelliteSpawner : MonoBehaviour
     {
         string[] lines = File.ReadAllLines(tleFilePath);
 
-        // Expects strict three-line groups with no blank lines; a trailing partial group goes past
-        // the end of the array.
-        for (int i = 0; i < lines.Length; i += 3)
+        // Expects strict three-line groups with no blank lines; a trailing partial group is left
+        // out.
+        for (int i = 0; i + 2 < lines.Length; i += 3)
         {
             // Data lines are checked for the standard 69-character length.
             if (lines[i].Length < 1 || lines[i + 1].Length < 69 || lines[i + 2].Length < 69)
