@@ -49,7 +49,7 @@ public class SatelliteManager : MonoBehaviour
 
 
     private List<Tle> tleList = new();
-    private List<global::One_Sgp4.Sgp4> sgp4PropagatorList = new List<global::One_Sgp4.Sgp4>();
+    private List<Sgp4> sgp4PropagatorList = new List<Sgp4>();
     private string filePath;
 
     private Logger logger;
