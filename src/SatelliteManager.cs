@@ -18,10 +18,9 @@ public class SatelliteManager : MonoBehaviour
     private GameObject earth;
     private const float earthRadius = 6371f; // Earth's radius in kilometers
     /// <summary>
-    /// 1 / 6371 is about 0.000156961, so with earthRadius this makes Earth exactly one scene unit
-    /// in radius.
+    /// With earthRadius this makes Earth one scene unit in radius.
     /// </summary>
-    private const float scaleFactor = 0.000156961235505178f; // Real life km vs this scene
+    private const float scaleFactor = 1f / earthRadius; // Real life km vs this scene
 
     #region counters and timers 
     private int TLEcounter;
