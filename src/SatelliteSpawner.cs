@@ -69,7 +69,7 @@ public class SatelliteSpawner : MonoBehaviour
 
         // calculate true anomaly
         double t = (Time.time - (int)Time.time) * T;
-        double M = meanAnomaly * Math.PI / 180.0 + meanMotion * 2 * Math.PI / 86400.0 * t;
+        double M = meanAnomaly * Math.PI / 180.0 + n * t;
         M %= 2 * Math.PI;
         double E = M;
         double dE = 1;
