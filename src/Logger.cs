@@ -8,14 +8,12 @@ public class Logger : MonoBehaviour
 
     private void Start()
     {
-        // Despite the variable name, the file sits under the application's data folder, not the
-        // desktop.
-        string desktopPath = Path.Combine(Application.dataPath, logFileName);
+        string logFilePath = Path.Combine(Application.dataPath, logFileName);
 
         // Opened in append mode, so each run adds to the end of earlier logs.
-        logStreamWriter = new StreamWriter(desktopPath, true);
+        logStreamWriter = new StreamWriter(logFilePath, true);
 
-        Debug.Log("Writing log to: " + desktopPath);
+        Debug.Log("Writing log to: " + logFilePath);
     }
 
     private void OnDestroy()
