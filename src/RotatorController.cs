@@ -25,8 +25,7 @@ public class RotatorController : MonoBehaviour
         serialPort = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
         serialPort.Open();
 
-        ThreadStart ts = new ThreadStart(SendSerialCommands);
-        thread = new Thread(ts);
+        thread = new Thread(SendSerialCommands);
         thread.Start();
     }
 
