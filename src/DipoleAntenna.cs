@@ -102,10 +102,9 @@ public class DipoleAntenna : MonoBehaviour
                 foreach (var segment in segments)
                 {
                     // Calculate the modified Hertzian dipole expression
-                    float k = waveNumber;
                     // Only each segment's start point enters the phase term; its end point affects
                     // only the segment length.
-                    float term1 = Mathf.Sin(k * Vector3.Dot(segment.StartPosition, new Vector3(Mathf.Cos(phi) * Mathf.Sin(theta), Mathf.Sin(phi) * Mathf.Sin(theta), Mathf.Cos(theta))));
+                    float term1 = Mathf.Sin(waveNumber * Vector3.Dot(segment.StartPosition, new Vector3(Mathf.Cos(phi) * Mathf.Sin(theta), Mathf.Sin(phi) * Mathf.Sin(theta), Mathf.Cos(theta))));
                     electricFieldStrength += segment.Length * term1 * Mathf.Sin(phi);
 
                     // Calculate the image current for the same segment mirrored at the ground plane
@@ -114,7 +113,7 @@ public class DipoleAntenna : MonoBehaviour
                         new Vector3(segment.EndPosition.x, -segment.EndPosition.y - 2 * groundPlaneDistanceM, 0f),
                         segment.Radius);
 
-                    float term2 = Mathf.Sin(k * Vector3.Dot(imageSegment.StartPosition, new Vector3(Mathf.Cos(phi) * Mathf.Sin(theta), Mathf.Sin(phi) * Mathf.Sin(theta), Mathf.Cos(theta))));
+                    float term2 = Mathf.Sin(waveNumber * Vector3.Dot(imageSegment.StartPosition, new Vector3(Mathf.Cos(phi) * Mathf.Sin(theta), Mathf.Sin(phi) * Mathf.Sin(theta), Mathf.Cos(theta))));
                     electricFieldStrength += imageSegment.Length * term2 * Mathf.Sin(phi);
 
                 }
