@@ -30,8 +30,7 @@ public class MoveToWand : MonoBehaviour
         Vector3 endPos = endPosition.transform.position;
 
         // play the hit sound with a random pitch
-        float pitch = Random.Range(minPitch, maxPitch);
-        audioSource.pitch = pitch;
+        audioSource.pitch = Random.Range(minPitch, maxPitch);
         audioSource.PlayOneShot(hitSound);
 
         // The last step lands short of the end point; the object is destroyed there rather than
